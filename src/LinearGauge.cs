@@ -786,9 +786,9 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             List.Remove(item);
         }
 
-        protected override void OnRemove(int index, object value)
+        protected override void OnRemoveComplete(int index, object value)
         {
-            base.OnRemove(index, value);
+            base.OnRemoveComplete(index, value);
 
             if (Owner != null)
                 Owner.Repaint();
@@ -818,6 +818,89 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                 n++;
             }
             return "GaugeRange" + n;
+        }
+    }
+
+    public enum ScalePosition
+    {
+        Left,
+        Right,
+        Both
+    }
+
+    public class GaugeLabel
+    {
+        private string text = string.Empty;
+        private System.Drawing.Font font = Control.DefaultFont;
+        private System.Drawing.Color color = System.Drawing.Color.Black;
+        private System.Drawing.Point position;
+
+        [Browsable(true)]
+        [Category("Appearence")]
+        public string Text
+        {
+            get { return text; }
+            set { text = value; }
+        }
+
+        [Browsable(true)]
+        [Category("Appearence")]
+        public System.Drawing.Font Font
+        {
+            get { return font; }
+            set { font = value; }
+        }
+
+        [Browsable(true)]
+        [Category("Appearence")]
+        public System.Drawing.Color Color
+        {
+            get { return color; }
+            set { color = value; }
+        }
+
+        [Browsable(true)]
+        [Category("Layout")]
+        public System.Drawing.Point Position
+        {
+            get { return position; }
+            set { position = value; }
+        }
+    }
+
+    public class LinearGaugeLabelCollection : System.Collections.CollectionBase
+    {
+        private GaugeBase Owner;
+
+        public LinearGaugeLabelCollection(GaugeBase owner)
+        {
+            Owner = owner;
+        }
+
+        public GaugeLabel this[int index]
+        {
+            get
+            {
+                return List[index] as GaugeLabel;
+            }
+        }
+
+        public void Add(GaugeLabel item)
+        {
+            List.Add(item);
+        }
+
+        public void Remove(GaugeLabel item)
+        {
+            List.Remove(item);
+        }
+
+        protected override void OnRemoveComplete(int index, object value)
+        {
+            base.OnRemoveComplete(index, value);
+
+            if (Owner != null)
+                Owner.Repaint();
         }
     }
 }
