@@ -167,12 +167,14 @@ namespace Gauges.Tests
             {
                 form.Controls.Add(gauge);
                 form.Show();
-                Assert.True(Count(Screen(gauge), Color.Orange) > 0 && Count(Screen(gauge), Color.Blue) > 0);
+                Bitmap before = Screen(gauge);
+                Assert.True(Count(before, Color.Orange) > 0 && Count(before, Color.Blue) > 0);
 
                 gauge.GaugeRanges.Remove(range);
                 gauge.GaugeLabels.Remove(label);
-                Assert.Equal(0, Count(Screen(gauge), Color.Orange));
-                Assert.Equal(0, Count(Screen(gauge), Color.Blue));
+                Bitmap after = Screen(gauge);
+                Assert.Equal(0, Count(after, Color.Orange));
+                Assert.Equal(0, Count(after, Color.Blue));
             }
         }
 
