@@ -309,6 +309,9 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             Serializer.Add(new GaugeSerializerItem(this, "ScaleLinesMinorNumOf", objectType, "ScaleLinesMinorNumOf"));
             Serializer.Add(new GaugeSerializerItem(this, "MinValue", objectType, "MinValue"));
             Serializer.Add(new GaugeSerializerItem(this, "MaxValue", objectType, "MaxValue"));
+            // MinValue again: a saved minimum not below the current maximum is refused the first
+            // time and taken once MaxValue is restored, whichever way the saved limits lie.
+            Serializer.Add(new GaugeSerializerItem(this, "MinValue", objectType, "MinValue"));
             Serializer.Add(new GaugeSerializerItem(this, "Value", objectType, "Value"));
             #endregion
         }
@@ -330,7 +333,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
         /// </summary>
         public void SaveImage(string imageFileName, System.Drawing.Imaging.ImageFormat format) { 
             // The file is encoded in the given format whatever the file name's extension says.
-            GetBitmap().Save(imageFileName, format);
+            using (Bitmap bitmap = GetBitmap())
+                bitmap.Save(imageFileName, format);
         }
     }
 }

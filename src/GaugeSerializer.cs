@@ -62,8 +62,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                 resultFile = new FileStream(resultPath, FileMode.CreateNew);
             else
                 resultFile = new FileStream(resultPath, FileMode.Truncate);
-            Save(resultFile);
-            resultFile.Close();
+            using (resultFile)
+                Save(resultFile);
         }
 
         /// <summary>
@@ -143,9 +143,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
         {
             if (!File.Exists(contentPath))
                 throw new FileNotFoundException("Arquivo não encontrado.", contentPath);
-            FileStream contentFile = new FileStream(contentPath, FileMode.Open);
-            Load(contentFile);
-            contentFile.Close();
+            using (FileStream contentFile = new FileStream(contentPath, FileMode.Open))
+                Load(contentFile);
         }
 
         public void Load(Stream contentStream)
@@ -180,12 +179,14 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                         {
                             reader.MoveToAttribute(0);
                             // Type.GetType with a bare full name searches only the calling
-                            // assembly and mscorlib, so "System.Drawing.Bitmap" resolves to null
-                            // and is mapped by hand below. Only the first attribute is read, and
-                            // Save writes OwnerType alone.
+                            // assembly and mscorlib, so image types such as "System.Drawing.Bitmap"
+                            // resolve to null and are looked up in System.Drawing below; any other
+                            // name Save writes is the owner's own type, such as a gauge derived in
+                            // the caller's assembly. Only the first attribute is read, and Save
+                            // writes OwnerType alone.
                             propType = Type.GetType(reader.Value);
-                            if( reader.Value == "System.Drawing.Bitmap" && propType == null )
-                                propType = typeof(Bitmap);
+                            if( propType == null )
+                                propType = typeof(Image).Assembly.GetType(reader.Value) ?? owner.GetType();
 
                             // ReadString must start from the element node, not from its attribute.
                             reader.MoveToElement();
@@ -222,7 +223,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                                     object propValue = null;//preciso desse objeto para checar se é nulo
                                     do {
                                         if (reader.NodeType == XmlNodeType.Element)
-                                            if (ContainsPropertie(objeto, reader.Name, out metodoSet)) {
+                                            if (ContainsPropertie(objeto, reader.Name, out metodoSet) && metodoSet != null) {
                                                 // The fresh instance's current value picks the
                                                 // converter. Properties that start out null get the
                                                 // raw text instead, and setter failures there are
@@ -366,9 +367,11 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         /// <summary>
         /// Always PNG, whatever format the image was loaded from, so restored pictures come back as
-        /// PNG.
+        /// PNG. No picture gives no bytes, which ByteArrayToImage turns back into null.
         /// </summary>
         private byte[] ImageToByteArray(Image img){
+            if (img == null)
+                return new byte[0];
             MemoryStream stream = new MemoryStream();
             img.Save(stream, System.Drawing.Imaging.ImageFormat.Png); ;
             return stream.ToArray();
@@ -376,6 +379,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         private Image ByteArrayToImage(byte[] buffer)
         {
+            if (buffer.Length == 0)
+                return null;
             MemoryStream stream = new MemoryStream(buffer);
             // The stream stays open because an Image from FromStream keeps reading from it for its
             // lifetime. Embedded color management is applied and the image data is not validated.

@@ -53,12 +53,15 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             }
             set
             {
-                orientation = value;
-
                 // Swaps width and height so a tall vertical gauge becomes a wide horizontal one;
-                // each assignment resizes the control.
-                RecalculateOrientation();
-                Refresh();
+                // each change resizes the control, and assigning the current orientation does
+                // nothing.
+                if (orientation != value)
+                {
+                    orientation = value;
+                    RecalculateOrientation();
+                    Refresh();
+                }
             }
         }
 
@@ -230,9 +233,9 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Skips drawing when the scale would divide by zero or loop forever: both limits
-            // non-positive, or a non-positive major step.
-            if ((MinValue <= 0 && MaxValue <= 0) || ((MinValue >= 0 || MaxValue >= 0) && ScaleLinesMajorStepValue <= 0))
+            // Skips drawing when the scale would divide by zero or loop forever: no span between
+            // the limits, or a non-positive major step.
+            if (MinValue >= MaxValue || ScaleLinesMajorStepValue <= 0)
                 return;
 
             e.Graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -332,30 +335,33 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         private void DrawMajorLines(PaintEventArgs e, PointF p1, PointF p2)
         {
-            e.Graphics.DrawLine(new System.Drawing.Pen((new System.Drawing.SolidBrush(ScaleLinesMajorColor)), ScaleLinesMajorWidth), p1, p2);
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(ScaleLinesMajorColor))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(brush, ScaleLinesMajorWidth))
+                e.Graphics.DrawLine(pen, p1, p2);
         }
 
         private void DrawScaleValue(PaintEventArgs e, PointF majorPoint, float val, System.Windows.Forms.DataVisualization.Gauges.ScalePosition valuePosition)
         {
             string str = val.ToString();
             SizeF s = e.Graphics.MeasureString(str, this.Font);
+            using (SolidBrush brush = new SolidBrush(scaleNumbersColor))
             if (orientation == Orientation.Vertical)
             {
                 if (valuePosition == ScalePosition.Left)
                     e.Graphics.DrawString(str, this.Font,
-                        new SolidBrush(scaleNumbersColor), majorPoint.X - s.Width - 5, majorPoint.Y - s.Height * 0.5f);
+                        brush, majorPoint.X - s.Width - 5, majorPoint.Y - s.Height * 0.5f);
                 if (valuePosition == ScalePosition.Right)
                     e.Graphics.DrawString(str, this.Font,
-                        new SolidBrush(scaleNumbersColor), majorPoint.X + 5, majorPoint.Y - s.Height * 0.5f);
+                        brush, majorPoint.X + 5, majorPoint.Y - s.Height * 0.5f);
             }
             else
             {
                 if (valuePosition == ScalePosition.Left)
                     e.Graphics.DrawString(str, this.Font,
-                        new SolidBrush(scaleNumbersColor), majorPoint.X - s.Width * 0.5f, majorPoint.Y - s.Height - 5);
+                        brush, majorPoint.X - s.Width * 0.5f, majorPoint.Y - s.Height - 5);
                 if (valuePosition == ScalePosition.Right)
                     e.Graphics.DrawString(str, this.Font,
-                        new SolidBrush(scaleNumbersColor), majorPoint.X - s.Width * 0.5f, majorPoint.Y + 5);
+                        brush, majorPoint.X - s.Width * 0.5f, majorPoint.Y + 5);
             }
 
         }
@@ -443,12 +449,16 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             if (isInter)
                 DrawInterLines(e, p1, p2);
             else
-                e.Graphics.DrawLine(new System.Drawing.Pen((new System.Drawing.SolidBrush(ScaleLinesMinorColor)), ScaleLinesMinorWidth), p1, p2);
+                using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(ScaleLinesMinorColor))
+                using (System.Drawing.Pen pen = new System.Drawing.Pen(brush, ScaleLinesMinorWidth))
+                    e.Graphics.DrawLine(pen, p1, p2);
         }
 
         private void DrawInterLines(PaintEventArgs e, PointF p1, PointF p2)
         {
-            e.Graphics.DrawLine(new System.Drawing.Pen((new System.Drawing.SolidBrush(ScaleLinesInterColor)), ScaleLinesInterWidth), p1, p2);
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(ScaleLinesInterColor))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(brush, ScaleLinesInterWidth))
+                e.Graphics.DrawLine(pen, p1, p2);
         }
 
         private void DrawPointer(PaintEventArgs e)
@@ -474,7 +484,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                 pts[3] = new System.Drawing.PointF(CalculatePointerScale(), pts[2].Y);
             }
 
-            e.Graphics.FillPolygon(new System.Drawing.SolidBrush(pointerColor), pts);
+            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(pointerColor))
+                e.Graphics.FillPolygon(brush, pts);
 
             pts = null;
         }
@@ -553,7 +564,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                         pts[3] = new PointF(pts[2].X, range.Bottom);
                     }
 
-                    e.Graphics.FillPolygon(new SolidBrush(item.Color), pts);
+                    using (SolidBrush brush = new SolidBrush(item.Color))
+                        e.Graphics.FillPolygon(brush, pts);
                 }
             }
         }
@@ -564,7 +576,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             {
 
 
-                e.Graphics.DrawString(item.Text, item.Font, new SolidBrush(item.Color), (PointF)item.Position);
+                using (SolidBrush brush = new SolidBrush(item.Color))
+                    e.Graphics.DrawString(item.Text, item.Font, brush, (PointF)item.Position);
             }
         }
 
@@ -582,7 +595,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                 gp.PixelOffsetMode = PixelOffsetMode.Default;
                 gp.SmoothingMode = SmoothingMode.HighQuality;
 
-                gp.FillEllipse(new SolidBrush(this.pointerColor), 0, 0, pointerWidth, pointerWidth);
+                using (SolidBrush brush = new SolidBrush(this.pointerColor))
+                    gp.FillEllipse(brush, 0, 0, pointerWidth, pointerWidth);
 
                 if (orientation == Orientation.Vertical)
                 {
@@ -598,6 +612,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                 }
 
                 gp.Dispose();
+                pointerBulb.Dispose();
             }
         }
 

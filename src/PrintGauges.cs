@@ -20,12 +20,14 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             // become negative if the gauge is larger than the page.
             int x = Convert.ToInt32(Convert.ToDouble(e.PageBounds.Width) / 2.0d - Convert.ToDouble(owner.Width) / 2.0d);
             int y = Convert.ToInt32(Convert.ToDouble(e.PageBounds.Height) / 2.0d - Convert.ToDouble(owner.Height) / 2.0d);
-            e.Graphics.DrawImage(owner.GetBitmap(), new Point(x, y));
+            using (Bitmap bitmap = owner.GetBitmap())
+                e.Graphics.DrawImage(bitmap, new Point(x, y));
         }
 
         public void Preview()
         {
-            new PrintPreviewDialog() { Document = this, FormBorderStyle = Windows.Forms.FormBorderStyle.Fixed3D }.ShowDialog();
+            using (PrintPreviewDialog dialog = new PrintPreviewDialog() { Document = this, FormBorderStyle = Windows.Forms.FormBorderStyle.Fixed3D })
+                dialog.ShowDialog();
         }
 
     }

@@ -16,6 +16,9 @@ using Xunit;
 
 namespace Gauges.Tests
 {
+    // A caller's own gauge type, in an assembly other than the library's.
+    public class DerivedGauge : LinearGauge { }
+
     public class GaugeTests
     {
         static bool Is(Bitmap bitmap, int x, int y, Color color)
@@ -66,6 +69,14 @@ namespace Gauges.Tests
                 Assert.True(Is(bitmap, 100, 90, Color.Blue));
                 Assert.False(Is(bitmap, 250, 90, Color.Blue));
                 Assert.True(Is(bitmap, 27, 89, Color.Blue));
+            }
+
+            // A scale whose limits both lie below zero.
+            LinearGauge below = new LinearGauge() { MinValue = -40, MaxValue = -10, Value = -25, PointerColor = Color.Blue };
+            using (Bitmap bitmap = below.GetBitmap())
+            {
+                Assert.True(Is(bitmap, 67, 314, Color.Red));
+                Assert.True(Is(bitmap, 90, 250, Color.Blue));
             }
         }
 
@@ -208,8 +219,8 @@ namespace Gauges.Tests
             LinearGauge saved = new LinearGauge()
             {
                 MaxValue = 200,
-                MinValue = 20,
-                Value = 120,
+                MinValue = 120,
+                Value = 150,
                 ScaleLinesMajorStepValue = 20,
                 ScaleLinesMinorNumOf = 4,
                 PointerColor = Color.Blue,
@@ -221,7 +232,7 @@ namespace Gauges.Tests
             background.SetPixel(0, 0, Color.Yellow);
             background.SetPixel(1, 1, Color.Cyan);
             saved.BackgroundImage = background;
-            saved.GaugeRanges.Add(new LinearGaugeRange(Color.Green, 20, 80));
+            saved.GaugeRanges.Add(new LinearGaugeRange(Color.Green, 120, 140));
             saved.GaugeRanges.Add(new LinearGaugeRange(Color.Orange, 150, 200));
             saved.GaugeLabels.Add(new GaugeLabel()
             {
@@ -237,7 +248,9 @@ namespace Gauges.Tests
             loaded.Load(ref xml);
             Assert.Equal(Orientation.Horizontal, loaded.Orientation);
             Assert.Equal(new Size(350, 150), loaded.Size);
-            Assert.Equal(120, loaded.Value);
+            // The saved minimum lies above a new gauge's maximum.
+            Assert.Equal(120, loaded.MinValue);
+            Assert.Equal(150, loaded.Value);
             Assert.Equal(new[] { "GaugeRange1", "GaugeRange2" }, loaded.GaugeRanges.Cast<LinearGaugeRange>().Select(r => r.Name));
             Assert.Equal(150, loaded.GaugeRanges[1].StartValue);
             Assert.Equal(saved.GaugeLabels[0].Font, loaded.GaugeLabels[0].Font);
@@ -248,7 +261,7 @@ namespace Gauges.Tests
         [Fact]
         public void SettingsGoThroughFileStreamAndDocument()
         {
-            LinearGauge saved = new LinearGauge() { Value = 75 };
+            LinearGauge saved = new DerivedGauge() { Value = 75, BackgroundImage = null };
             string path = Path.GetTempFileName();
             saved.Save(path);
             LinearGauge fromFile = new LinearGauge();
@@ -257,7 +270,7 @@ namespace Gauges.Tests
 
             MemoryStream stream = new MemoryStream();
             saved.Save(stream);
-            LinearGauge fromStream = new LinearGauge();
+            LinearGauge fromStream = new DerivedGauge();
             fromStream.Load(stream);
 
             XmlDocument document = new XmlDocument();
@@ -268,6 +281,7 @@ namespace Gauges.Tests
             Assert.Equal(75, fromFile.Value);
             Assert.Equal(75, fromStream.Value);
             Assert.Equal(75, fromDocument.Value);
+            Assert.Null(fromDocument.BackgroundImage);
         }
 
         [Fact]
