@@ -335,8 +335,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         private void DrawMajorLines(PaintEventArgs e, PointF p1, PointF p2)
         {
-            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(ScaleLinesMajorColor))
-            using (System.Drawing.Pen pen = new System.Drawing.Pen(brush, ScaleLinesMajorWidth))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(ScaleLinesMajorColor, ScaleLinesMajorWidth))
                 e.Graphics.DrawLine(pen, p1, p2);
         }
 
@@ -449,15 +448,13 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             if (isInter)
                 DrawInterLines(e, p1, p2);
             else
-                using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(ScaleLinesMinorColor))
-                using (System.Drawing.Pen pen = new System.Drawing.Pen(brush, ScaleLinesMinorWidth))
+                using (System.Drawing.Pen pen = new System.Drawing.Pen(ScaleLinesMinorColor, ScaleLinesMinorWidth))
                     e.Graphics.DrawLine(pen, p1, p2);
         }
 
         private void DrawInterLines(PaintEventArgs e, PointF p1, PointF p2)
         {
-            using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(ScaleLinesInterColor))
-            using (System.Drawing.Pen pen = new System.Drawing.Pen(brush, ScaleLinesInterWidth))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(ScaleLinesInterColor, ScaleLinesInterWidth))
                 e.Graphics.DrawLine(pen, p1, p2);
         }
 
