@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Text;
 using System.Xml;
 using System.IO;
 using System.Runtime.Serialization.Formatters;
@@ -165,7 +164,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             // used to read the owner's current value, so OwnerType must name a type that declares
             // that property.
             Type propType = this.GetType();
-            string temp = string.Empty, tempName = string.Empty;
+            string elementText = string.Empty, elementName = string.Empty;
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.Element )
@@ -193,22 +192,22 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                         }
                         // The name is kept now because ReadString moves the reader, and afterwards
                         // Name belongs to the next node.
-                        tempName = reader.Name;
+                        elementName = reader.Name;
                         
                         // ReadString stops at the first child element, so for a list the reader is
                         // left on the first item element, or on the list's own end tag when it has
                         // no items.
-                        temp = reader.ReadString();
+                        elementText = reader.ReadString();
                         if (typeof(Image).IsAssignableFrom(propType))
-                            metodoSet.Invoke(owner, new object[] { ByteArrayToImage(Convert.FromBase64String(temp)) }); 
+                            metodoSet.Invoke(owner, new object[] { ByteArrayToImage(Convert.FromBase64String(elementText)) }); 
                     //trabalhando com as coleções
-                        else if (temp.Equals("(Collection)")) {
+                        else if (elementText.Equals("(Collection)")) {
                             // Items are appended to the list the property already holds, and
                             // nothing clears it first.
-                            IList propriedadeValue = (IList)owner.GetType().InvokeMember(tempName, BindingFlags.GetProperty, null, owner, null);
+                            IList propriedadeValue = (IList)owner.GetType().InvokeMember(elementName, BindingFlags.GetProperty, null, owner, null);
                             // Equal names mean ReadString already reached the list's end tag, so
                             // there are no items.
-                            if (reader.Name != tempName) {
+                            if (reader.Name != elementName) {
                                 do {
                                     string tipoName = reader.Name;
                                     Type tipoItem = Type.GetType(tipoName);
@@ -248,7 +247,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                                         // writes no indentation, so no whitespace nodes come
                                         // between them. End of input ends the list.
                                         if (!reader.Read()) break;
-                                } while (reader.NodeType != XmlNodeType.EndElement || reader.Name != tempName) ;
+                                } while (reader.NodeType != XmlNodeType.EndElement || reader.Name != elementName) ;
                             }
                        } else
                         {
@@ -259,7 +258,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                                 // catch.
                                 converter = TypeDescriptor.GetConverter(propType.InvokeMember(reader.Name,BindingFlags.GetProperty,null,owner,null).GetType());
                                 metodoSet.Invoke(owner, new object[] { 
-                                    converter.ConvertFromString(temp) 
+                                    converter.ConvertFromString(elementText) 
                                 });
                               
                             }
@@ -373,7 +372,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             if (img == null)
                 return new byte[0];
             MemoryStream stream = new MemoryStream();
-            img.Save(stream, System.Drawing.Imaging.ImageFormat.Png); ;
+            img.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
             return stream.ToArray();
         }
 
