@@ -23,7 +23,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
         /// Recomputed at the start of each tick pass as 10 plus the pointer width, so right-side
         /// ticks clear the pointer bar.
         /// </summary>
-        private float POINTER_OFFSET;
+        private float pointerOffset;
         /// <summary>
         /// The track rectangle that all scale, pointer and band coordinates are measured from;
         /// rebuilt from the control size on every paint.
@@ -201,21 +201,21 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             {
                 // Vertical track: 10 pixels wide and centred, with 10% margins top and bottom.
                 // With the default 150x350 it spans y 35 to 315 at x 70.
-                y = (float)Height * 0.1f;
+                y = Height * 0.1f;
                 width = 10;
-                x = (float)Width * 0.5f - width * 0.5f;
+                x = Width * 0.5f - width * 0.5f;
 
-                height = (float)Height - 2 * y;
+                height = Height - 2 * y;
             }
             else
             {
                 height = 10;
-                y = ((float)Height * 0.5f) - height / 2;
+                y = (Height * 0.5f) - height / 2;
                 // Horizontal track keeps 10% margins left and right, so width is 80% of the
                 // control.
-                width = (float)Width - 2.0f * ((float)Width * 0.1f);
+                width = Width - 2.0f * (Width * 0.1f);
 
-                x = (float)Width * 0.5f - width * 0.5f;
+                x = Width * 0.5f - width * 0.5f;
             }
 
 
@@ -272,7 +272,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         private void DrawMajorLines(PaintEventArgs e)
         {
-            POINTER_OFFSET = 10 + pointerWidth;
+            pointerOffset = 10 + pointerWidth;
             float val = MinValue;
             float y = range.Top - ScaleLinesMajorWidth;
             // Pixel gap between major ticks. For example, a track height of 280 with width 2 and a
@@ -289,16 +289,16 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                     {
                         // With ranges present, ticks start 5 pixels left of the track. Without
                         // them, they start at the track's right edge and extend left over it.
-                        DrawMajorLines(e, new System.Drawing.PointF((HasRange) ? range.X - 5 : (range.X + range.Width), i)
-                        , new System.Drawing.PointF((HasRange) ? range.X - ScaleLinesMajorSize - 5 : (range.X + range.Width) - ScaleLinesMajorSize, i));
-                        DrawScaleValue(e, new PointF((HasRange) ? range.X - ScaleLinesMajorSize - 5 : (range.X + range.Width) - ScaleLinesMajorSize, i), val, ScalePosition.Left);
+                        DrawMajorLines(e, new System.Drawing.PointF((HasRange) ? range.X - DISTANCE : (range.X + range.Width), i)
+                        , new System.Drawing.PointF((HasRange) ? range.X - ScaleLinesMajorSize - DISTANCE : (range.X + range.Width) - ScaleLinesMajorSize, i));
+                        DrawScaleValue(e, new PointF((HasRange) ? range.X - ScaleLinesMajorSize - DISTANCE : (range.X + range.Width) - ScaleLinesMajorSize, i), val, ScalePosition.Left);
                     }
 
                     if (scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Right || scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Both)
                     {
-                        DrawMajorLines(e, new System.Drawing.PointF((range.X + range.Width + POINTER_OFFSET), i)
-                            , new System.Drawing.PointF((range.X + ScaleLinesMajorSize + range.Width + POINTER_OFFSET), i));
-                        DrawScaleValue(e, new PointF((range.X + ScaleLinesMajorSize + range.Width + pointerWidth + 10), i), val, ScalePosition.Right);
+                        DrawMajorLines(e, new System.Drawing.PointF((range.X + range.Width + pointerOffset), i)
+                            , new System.Drawing.PointF((range.X + ScaleLinesMajorSize + range.Width + pointerOffset), i));
+                        DrawScaleValue(e, new PointF((range.X + ScaleLinesMajorSize + range.Width + pointerOffset), i), val, ScalePosition.Right);
                     }
 
                     //Increase setted value
@@ -316,15 +316,15 @@ namespace System.Windows.Forms.DataVisualization.Gauges
                 {
                     if (scalePosition == ScalePosition.Left || scalePosition == ScalePosition.Both)
                     {
-                        DrawMajorLines(e, new System.Drawing.PointF(i, (HasRange) ? range.Top - 5 : range.Bottom)
-                            , new System.Drawing.PointF(i, (HasRange) ? range.Top - ScaleLinesMajorSize - 5 : range.Bottom - ScaleLinesMajorSize));
+                        DrawMajorLines(e, new System.Drawing.PointF(i, (HasRange) ? range.Top - DISTANCE : range.Bottom)
+                            , new System.Drawing.PointF(i, (HasRange) ? range.Top - ScaleLinesMajorSize - DISTANCE : range.Bottom - ScaleLinesMajorSize));
                         DrawScaleValue(e, new PointF(i, (HasRange) ? range.Top - ScaleLinesMajorSize : range.Bottom - ScaleLinesMajorSize), val, ScalePosition.Left);
                     }
                     if (scalePosition == ScalePosition.Right || scalePosition == ScalePosition.Both)
                     {
-                        DrawMajorLines(e, new System.Drawing.PointF(i, range.Bottom + POINTER_OFFSET)
-                            , new System.Drawing.PointF(i, range.Bottom + ScaleLinesMajorSize + POINTER_OFFSET));
-                        DrawScaleValue(e, new PointF(i, range.Bottom + ScaleLinesMajorSize + POINTER_OFFSET), val, ScalePosition.Right);
+                        DrawMajorLines(e, new System.Drawing.PointF(i, range.Bottom + pointerOffset)
+                            , new System.Drawing.PointF(i, range.Bottom + ScaleLinesMajorSize + pointerOffset));
+                        DrawScaleValue(e, new PointF(i, range.Bottom + ScaleLinesMajorSize + pointerOffset), val, ScalePosition.Right);
                     }
 
                     //Increase setted value
@@ -367,7 +367,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
         private void DrawMinorLines(PaintEventArgs e)
         {
-            POINTER_OFFSET = 10 + pointerWidth;
+            pointerOffset = 10 + pointerWidth;
             bool skip = false;
             // With an odd count of minor ticks, the middle one is drawn as a middle tick. For
             // example, 3 minors per interval make the 2nd one the middle tick.
@@ -401,8 +401,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
                     if (scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Right || scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Both)
                     {
-                        DrawMinorLines(e, new System.Drawing.PointF(range.X + range.Width + POINTER_OFFSET, i)
-                            , new System.Drawing.PointF(range.X + range.Width + ((isInter) ? ScaleLinesInterSize : ScaleLinesMinorSize) + POINTER_OFFSET, i), isInter);
+                        DrawMinorLines(e, new System.Drawing.PointF(range.X + range.Width + pointerOffset, i)
+                            , new System.Drawing.PointF(range.X + range.Width + ((isInter) ? ScaleLinesInterSize : ScaleLinesMinorSize) + pointerOffset, i), isInter);
                     }
 
                     skip = (cnt == ScaleLinesMinorNumOf);
@@ -432,8 +432,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
                     if (scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Right || scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Both)
                     {
-                        DrawMinorLines(e, new System.Drawing.PointF(i, range.Y + range.Height + POINTER_OFFSET)
-                            , new System.Drawing.PointF(i, range.Y + range.Height + ((isInter) ? ScaleLinesInterSize : ScaleLinesMinorSize) + POINTER_OFFSET), isInter);
+                        DrawMinorLines(e, new System.Drawing.PointF(i, range.Y + range.Height + pointerOffset)
+                            , new System.Drawing.PointF(i, range.Y + range.Height + ((isInter) ? ScaleLinesInterSize : ScaleLinesMinorSize) + pointerOffset), isInter);
                     }
 
                     skip = (cnt == ScaleLinesMinorNumOf);
@@ -484,7 +484,6 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(pointerColor))
                 e.Graphics.FillPolygon(brush, pts);
 
-            pts = null;
         }
 
         private void ToHighQuality(Graphics graphics)
@@ -502,13 +501,13 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             {
                 // Maps Value to pixels with the same spacing as the major ticks, so the pointer
                 // top lines up with the scale. A Value outside Min..Max draws past the track.
-                distance = (float)(range.Height - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
+                distance = (range.Height - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
                 cnt = (Value - MinValue) / ScaleLinesMajorStepValue;
                 return (range.Bottom - cnt * distance);
             }
             else
             {
-                distance = (float)(range.Width - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
+                distance = (range.Width - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
                 cnt = (Value - MinValue) / ScaleLinesMajorStepValue;
                 return (range.X + cnt * distance);
             }
@@ -524,13 +523,13 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
             if (orientation == System.Windows.Forms.Orientation.Vertical)
             {
-                distance = (float)(this.range.Height - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
+                distance = (this.range.Height - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
                 cnt = (range - MinValue) / ScaleLinesMajorStepValue;
                 return (this.range.Bottom - cnt * distance);
             }
             else
             {
-                distance = (float)(this.range.Width- ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
+                distance = (this.range.Width- ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
                 cnt = (range - MinValue) / ScaleLinesMajorStepValue;
                 return (this.range.X + cnt * distance);
             }
@@ -574,7 +573,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
 
                 using (SolidBrush brush = new SolidBrush(item.Color))
-                    e.Graphics.DrawString(item.Text, item.Font, brush, (PointF)item.Position);
+                    e.Graphics.DrawString(item.Text, item.Font, brush, item.Position);
             }
         }
 
