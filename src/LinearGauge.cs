@@ -274,7 +274,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
         {
             pointerOffset = 10 + pointerWidth;
             float val = MinValue;
-            float y = range.Top - ScaleLinesMajorWidth;
+            float limit = range.Top - ScaleLinesMajorWidth;
             // Pixel gap between major ticks. For example, a track height of 280 with width 2 and a
             // 0..100 range in steps of 10 gives (280-2)/10 = 27.8.
             float distance = (range.Height - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
@@ -283,7 +283,7 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             {
                 // Walks from the bottom (MinValue) upward. val advances in step with the loop, so
                 // each label matches its tick.
-                for (float i = range.Bottom - ScaleLinesMajorWidth * 0.5f; i >= y; i -= distance)
+                for (float i = range.Bottom - ScaleLinesMajorWidth * 0.5f; i >= limit; i -= distance)
                 {
                     if (scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Left || scalePosition == System.Windows.Forms.DataVisualization.Gauges.ScalePosition.Both)
                     {
@@ -309,10 +309,10 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             {
                 // In horizontal mode "Left" means above the track and "Right" means below it, and
                 // values increase left to right.
-                y = range.Right + ScaleLinesMajorWidth;
+                limit = range.Right + ScaleLinesMajorWidth;
                 distance = (range.Width - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
 
-                for (float i = range.Left + ScaleLinesMajorWidth * 0.5f; i <= y; i += distance)
+                for (float i = range.Left + ScaleLinesMajorWidth * 0.5f; i <= limit; i += distance)
                 {
                     if (scalePosition == ScalePosition.Left || scalePosition == ScalePosition.Both)
                     {
@@ -514,23 +514,22 @@ namespace System.Windows.Forms.DataVisualization.Gauges
         }
 
         /// <summary>
-        /// The same mapping as CalculatePointerScale, but for an arbitrary value; the parameter
-        /// name hides the range field, so that field is reached through this.
+        /// The same mapping as CalculatePointerScale, but for an arbitrary value.
         /// </summary>
-        private float CalculateRangeScale(float range)
+        private float CalculateRangeScale(float value)
         {
             float distance, cnt;
 
             if (orientation == System.Windows.Forms.Orientation.Vertical)
             {
                 distance = (this.range.Height - ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
-                cnt = (range - MinValue) / ScaleLinesMajorStepValue;
+                cnt = (value - MinValue) / ScaleLinesMajorStepValue;
                 return (this.range.Bottom - cnt * distance);
             }
             else
             {
                 distance = (this.range.Width- ScaleLinesMajorWidth) / ((MaxValue - MinValue) / ScaleLinesMajorStepValue);
-                cnt = (range - MinValue) / ScaleLinesMajorStepValue;
+                cnt = (value - MinValue) / ScaleLinesMajorStepValue;
                 return (this.range.X + cnt * distance);
             }
         }
@@ -583,32 +582,32 @@ namespace System.Windows.Forms.DataVisualization.Gauges
             {
                 // The bulb diameter is twice the pointer width. The bitmap has 2 spare pixels so
                 // the antialiased edge is not cut off.
-                int pointerWidth = Convert.ToInt32(this.pointerWidth * 2);
-                Bitmap pointerBulb = new Bitmap(pointerWidth + 2, pointerWidth + 2);
-                Graphics gp = Graphics.FromImage(pointerBulb);
+                int bulbDiameter = Convert.ToInt32(this.pointerWidth * 2);
+                Bitmap bulbBitmap = new Bitmap(bulbDiameter + 2, bulbDiameter + 2);
+                Graphics gp = Graphics.FromImage(bulbBitmap);
                 gp.CompositingQuality = CompositingQuality.HighQuality;
                 gp.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 gp.PixelOffsetMode = PixelOffsetMode.Default;
                 gp.SmoothingMode = SmoothingMode.HighQuality;
 
                 using (SolidBrush brush = new SolidBrush(this.pointerColor))
-                    gp.FillEllipse(brush, 0, 0, pointerWidth, pointerWidth);
+                    gp.FillEllipse(brush, 0, 0, bulbDiameter, bulbDiameter);
 
                 if (orientation == Orientation.Vertical)
                 {
                     // Fixed offsets place the bulb circle at the foot of the pointer bar.
-                    RectangleF rect = new RectangleF(this.range.Right + DISTANCE - this.pointerWidth / 2 - 0.5f, this.range.Bottom - 4, pointerBulb.Width, pointerBulb.Height);
-                    e.Graphics.DrawImage(pointerBulb, rect);
+                    RectangleF rect = new RectangleF(this.range.Right + DISTANCE - this.pointerWidth / 2 - 0.5f, this.range.Bottom - 4, bulbBitmap.Width, bulbBitmap.Height);
+                    e.Graphics.DrawImage(bulbBitmap, rect);
                 }
                 else
                 {
                     RectangleF rect = new RectangleF(
-                        this.range.X - DISTANCE - this.pointerWidth / 2 - 8, this.range.Top + 9, pointerBulb.Width, pointerBulb.Height);
-                    e.Graphics.DrawImage(pointerBulb, rect);
+                        this.range.X - DISTANCE - this.pointerWidth / 2 - 8, this.range.Top + 9, bulbBitmap.Width, bulbBitmap.Height);
+                    e.Graphics.DrawImage(bulbBitmap, rect);
                 }
 
                 gp.Dispose();
-                pointerBulb.Dispose();
+                bulbBitmap.Dispose();
             }
         }
 
