@@ -18,8 +18,8 @@ namespace System.Windows.Forms.DataVisualization.Gauges
 
             // Centres the gauge bitmap on the page. The values are rounded to whole units and
             // become negative if the gauge is larger than the page.
-            int x = Convert.ToInt32(Convert.ToDouble(e.PageBounds.Width) / 2.0d - Convert.ToDouble(owner.Width) / 2.0d);
-            int y = Convert.ToInt32(Convert.ToDouble(e.PageBounds.Height) / 2.0d - Convert.ToDouble(owner.Height) / 2.0d);
+            int x = Convert.ToInt32(e.PageBounds.Width / 2.0d - owner.Width / 2.0d);
+            int y = Convert.ToInt32(e.PageBounds.Height / 2.0d - owner.Height / 2.0d);
             using (Bitmap bitmap = owner.GetBitmap())
                 e.Graphics.DrawImage(bitmap, new Point(x, y));
         }
